@@ -1,0 +1,25 @@
+// Stand-in for Rewired (an input device): two players whose axes and buttons the start feeds from
+// typed commands.
+using System.Collections.Generic;
+
+namespace Rewired
+{
+    public class Player
+    {
+        // Action name to value, set by the start; a button is held while its value is not zero.
+        public readonly Dictionary<string, float> values = new Dictionary<string, float>();
+        public float GetAxisRaw(string actionName) => values.TryGetValue(actionName, out var v) ? v : 0f;
+        public bool GetButton(string actionName) => GetAxisRaw(actionName) != 0f;
+    }
+
+    public static class ReInput
+    {
+        public static readonly PlayerHelper players = new PlayerHelper();
+
+        public class PlayerHelper
+        {
+            readonly Player[] list = { new Player(), new Player() };
+            public Player GetPlayer(int playerId) => list[playerId];
+        }
+    }
+}
