@@ -105,7 +105,7 @@ public static class Program
                 Button b => b == Button.selected ? " (selected)" : "",
                 FacePiece f => $" piece {f.index}",
                 SpriteRenderer r => $" alpha {r.color.a:0.##}",
-                Transform t when t.localPosition.x != 0f || t.localPosition.y != 0f => $" at {t.position}",
+                Transform t when !(t is RectTransform) || t.localPosition.y != 0f => $" at {t.position}",
                 _ => ""
             })));
         }

@@ -45,7 +45,7 @@ namespace DG.Tweening
 
     public static class ShortcutExtensions
     {
-        public static void DOKill(this Component target, bool complete = false) => Tweener.all.ForEach(t => t.killed |= t.target == target);
+        public static void DOKill(this Component target) => Tweener.all.ForEach(t => t.killed |= t.target == target);
 
         public static Tweener DOAnchorPosY(this RectTransform target, float endValue, float duration)
         {
@@ -61,7 +61,7 @@ namespace DG.Tweening
         }
 
         // Shakes the scale by punch, fading out, and ends where it began.
-        public static Tweener DOPunchScale(this Transform target, Vector3 punch, float duration, int vibrato = 10, float elasticity = 1f)
+        public static Tweener DOPunchScale(this Transform target, Vector3 punch, float duration, int vibrato = 10)
         {
             var from = Vector3.one;
             return new Tweener(target, duration, () => from = target.localScale,

@@ -168,7 +168,6 @@ namespace UnityEngine
     {
         public float x, y, z;
         public Vector3(float x, float y, float z = 0f){ this.x = x; this.y = y; this.z = z; }
-        public static Vector3 zero => new Vector3(0f, 0f);
         public static Vector3 one => new Vector3(1f, 1f, 1f);
         public static Vector3 Lerp(Vector3 a, Vector3 b, float t) => a + (b - a) * t;
         public static Vector3 operator +(Vector3 a, Vector3 b) => new Vector3(a.x + b.x, a.y + b.y, a.z + b.z);
