@@ -101,10 +101,9 @@ public class MainGame : SingletonMonoBehaviour<MainGame>
                 // parent.
                 if(cursor.transform.position.x < -6.5f){ cursor.transform.position = new Vector2(-6.5f, cursor.transform.position.y); }
                 if(cursor.transform.position.x > 6.5f){ cursor.transform.position = new Vector2(6.5f, cursor.transform.position.y); }
-                // GetButton is true for every frame the button is held. After the first Drop,
-                // currentFacePiece is null, so later calls return at once until a new piece is
-                // set.
-                if(rewiredPlayer0.GetButton("Drop") || rewiredPlayer0.GetButton("Submit")){
+                // GetButtonDown is true only on the frame the button is pressed, so holding it
+                // drops one piece, and the next piece waits for the next press.
+                if(rewiredPlayer0.GetButtonDown("Drop") || rewiredPlayer0.GetButtonDown("Submit")){
                     Drop();
                 }
             }
@@ -112,7 +111,7 @@ public class MainGame : SingletonMonoBehaviour<MainGame>
                 cursor.transform.localPosition += new Vector3(rewiredPlayer0.GetAxisRaw("Horizontal") * Time.deltaTime * cursorSpeed, 0);
                 if(cursor.transform.localPosition.x < -6.5f){ cursor.transform.localPosition = new Vector2(-6.5f, cursor.transform.localPosition.y); }
                 if(cursor.transform.localPosition.x > 6.5f){ cursor.transform.localPosition = new Vector2(6.5f, cursor.transform.localPosition.y); }
-                if(rewiredPlayer0.GetButton("Drop") || rewiredPlayer0.GetButton("Submit")){
+                if(rewiredPlayer0.GetButtonDown("Drop") || rewiredPlayer0.GetButtonDown("Submit")){
                     Drop();
                 }
             }
@@ -120,7 +119,7 @@ public class MainGame : SingletonMonoBehaviour<MainGame>
                 cursor.transform.localPosition += new Vector3(rewiredPlayer1.GetAxisRaw("Horizontal") * Time.deltaTime * cursorSpeed, 0);
                 if(cursor.transform.localPosition.x < -6.5f){ cursor.transform.localPosition = new Vector2(-6.5f, cursor.transform.localPosition.y); }
                 if(cursor.transform.localPosition.x > 6.5f){ cursor.transform.localPosition = new Vector2(6.5f, cursor.transform.localPosition.y); }
-                if(rewiredPlayer1.GetButton("Drop") || rewiredPlayer1.GetButton("Submit")){
+                if(rewiredPlayer1.GetButtonDown("Drop") || rewiredPlayer1.GetButtonDown("Submit")){
                     Drop();
                 }
             }

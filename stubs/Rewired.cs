@@ -6,10 +6,12 @@ namespace Rewired
 {
     public class Player
     {
-        // Action name to value, set by the start; a button is held while its value is not zero.
+        // Action name to value, set by the start; a button's value is 1 while it is held.
         public readonly Dictionary<string, float> values = new Dictionary<string, float>();
         public float GetAxisRaw(string actionName) => values.TryGetValue(actionName, out var v) ? v : 0f;
-        public bool GetButton(string actionName) => GetAxisRaw(actionName) != 0f;
+        // Buttons pressed this frame, set by the start.
+        internal readonly HashSet<string> down = new HashSet<string>();
+        public bool GetButtonDown(string actionName) => down.Contains(actionName);
     }
 
     public static class ReInput

@@ -149,7 +149,8 @@ public class GameTests
         Run("drop", "wait 0.45");
         Assert.Null(board.currentFacePiece);
         Assert.True(piece.transform.position.y < 6f);
-        Run("wait 0.1");
+        // A press held on past the refill leaves the new piece on the cursor.
+        Run("drop 0.15");
         Assert.NotNull(board.currentFacePiece);
         Assert.Equal(10, board.nextFacePieces.Count);
     }
