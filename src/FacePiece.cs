@@ -116,7 +116,7 @@ public class FacePiece : MonoBehaviour
                     if(index < 10){
                         // The new piece is active and marked as dropped, so it can merge again and
                         // its dead-zone timer starts. Its mass of 20 decays back to 1.
-                        GameObject _facePiece = (GameObject)Instantiate(mainGame.facePieces[index+1].gameObject, _pos, Quaternion.identity);
+                        GameObject _facePiece = Instantiate(mainGame.facePieces[index+1].gameObject, _pos, Quaternion.identity);
                         _facePiece.GetComponent<FacePiece>().index = index+1;
                         _facePiece.GetComponent<FacePiece>().isActive = true;
                         _facePiece.GetComponent<FacePiece>().mainGame = mainGame;
@@ -133,7 +133,7 @@ public class FacePiece : MonoBehaviour
                     // merges before Destroy runs.
                     collision.gameObject.SetActive(false);
                     gameObject.SetActive(false);
-                    GameObject _go1 = (GameObject)Instantiate(mainGame.eraceParticlePrefab, _pos, Quaternion.identity);
+                    GameObject _go1 = Instantiate(mainGame.eraceParticlePrefab, _pos, Quaternion.identity);
                     // The effect grows with the piece size. For example, index 4 gives a scale of
                     // 4*0.5+1 = 3.
                     _go1.transform.localScale = Vector3.one * (index * 0.5f + 1f);

@@ -311,7 +311,7 @@ public class MainGame : SingletonMonoBehaviour<MainGame>
     /// </summary>
     public void AddNextFacePiece(){
         int _index = Random.Range(0, 5);
-        GameObject _facePiece = (GameObject)Instantiate(facePieces[_index].gameObject, nextPosition.position, Quaternion.identity);
+        GameObject _facePiece = Instantiate(facePieces[_index].gameObject, nextPosition.position, Quaternion.identity);
         _facePiece.GetComponent<Rigidbody2D>().isKinematic = true;
         _facePiece.GetComponent<CircleCollider2D>().enabled = false;
         _facePiece.GetComponent<FacePiece>().index = _index;

@@ -23,10 +23,10 @@ namespace UnityEngine
         internal Object Clone() => (Object)MemberwiseClone();
 
         // Copies a GameObject with its children and components; references inside the copy point at the copy.
-        public static Object Instantiate(Object original, Vector3 position, Quaternion rotation)
+        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object
         {
             var map = new Dictionary<Object, Object>();
-            var copy = ((GameObject)original).Copy(map);
+            var copy = (original as GameObject).Copy(map);
             foreach(var o in map.Values){
                 for(var t = o.GetType(); t != null; t = t.BaseType){
                     foreach(var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)){
@@ -38,7 +38,7 @@ namespace UnityEngine
             copy.SetActive(true);
             copy.transform.parent = null;
             copy.transform.localPosition = position;
-            return copy;
+            return copy as T;
         }
 
         public static void Destroy(Object obj, float t = 0f) => Engine.destroys.Add((obj, Time.time + t));

@@ -39,7 +39,7 @@ public class GameTests
     // Puts a piece in play from the board's prefabs, as a merge does.
     static FacePiece Spawn(MainGame board, int index, float x, float y)
     {
-        var piece = ((GameObject)UnityEngine.Object.Instantiate(board.facePieces[index].gameObject, new Vector3(x, y), Quaternion.identity)).GetComponent<FacePiece>();
+        var piece = UnityEngine.Object.Instantiate(board.facePieces[index].gameObject, new Vector3(x, y), Quaternion.identity).GetComponent<FacePiece>();
         piece.mainGame = board;
         piece.isActive = piece.isDropped = true;
         return piece;
