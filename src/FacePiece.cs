@@ -133,11 +133,11 @@ public class FacePiece : MonoBehaviour
                     // merges before Destroy runs.
                     collision.gameObject.SetActive(false);
                     gameObject.SetActive(false);
-                    GameObject _go1 = Instantiate(mainGame.eraceParticlePrefab, _pos, Quaternion.identity);
+                    GameObject _eraseParticle = Instantiate(mainGame.eraceParticlePrefab, _pos, Quaternion.identity);
                     // The effect grows with the piece size. For example, index 4 gives a scale of
                     // 4*0.5+1 = 3.
-                    _go1.transform.localScale = Vector3.one * (index * 0.5f + 1f);
-                    Destroy(_go1, 3f);
+                    _eraseParticle.transform.localScale = Vector3.one * (index * 0.5f + 1f);
+                    Destroy(_eraseParticle, 3f);
                     Destroy(collision.gameObject, 1f);
 			        Destroy(gameObject, 1f);
                 }

@@ -54,12 +54,12 @@ public class Title : SingletonMonoBehaviour<Title>
         // The slider value is also set so the config page opens showing the saved level.
         if (ES3.KeyExists("BGM_Volume"))
         {
-            bgmSlider.GetComponent<Slider>().value = ES3.Load<float>("BGM_Volume");
+            bgmSlider.value = ES3.Load<float>("BGM_Volume");
             BGMManager.Instance.ChangeBaseVolume(ES3.Load<float>("BGM_Volume"));
         }
         if (ES3.KeyExists("SE_Volume"))
         {
-            seSlider.GetComponent<Slider>().value = ES3.Load<float>("SE_Volume");
+            seSlider.value = ES3.Load<float>("SE_Volume");
             SEManager.Instance.ChangeBaseVolume(ES3.Load<float>("SE_Volume"));
         }
         // The keys are written to indices 0 to 4, so hiScores must already hold at least five
@@ -196,8 +196,8 @@ public class Title : SingletonMonoBehaviour<Title>
         configWindow.SetActive(false);
 
         // Slider changes apply live, but they are saved only when this page is closed.
-        ES3.Save<float>("BGM_Volume", bgmSlider.GetComponent<Slider>().value);
-        ES3.Save<float>("SE_Volume", seSlider.GetComponent<Slider>().value);
+        ES3.Save<float>("BGM_Volume", bgmSlider.value);
+        ES3.Save<float>("SE_Volume", seSlider.value);
 
         topWindow.SetActive(true);
         configButton.GetComponent<Button>().Select();
