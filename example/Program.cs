@@ -95,7 +95,7 @@ public static class Program
     // The frames of that much game time, at least one.
     static void Run(float seconds)
     {
-        for(int i = Math.Max(1, (int)Math.Round(seconds * 60f)); i > 0; i--){ Engine.Frame(); }
+        for(int i = Math.Max(1, (int)Math.Round(seconds / Time.deltaTime)); i > 0; i--){ Engine.Frame(); }
     }
 
     // The text screen: each active object by path, with what it shows.
