@@ -62,12 +62,10 @@ public static class Program
                 return;
             case "drop":
                 // Pressed on the first frame, then held for the rest of the given time.
-                player.values["Drop"] = 1f;
                 player.down.Add("Drop");
                 Run(0f);
                 player.down.Clear();
                 if(number > 0f){ Run(number - Time.deltaTime); }
-                player.values["Drop"] = 0f;
                 return;
             case "esc":
                 Input.down.Add(KeyCode.Escape);

@@ -6,7 +6,7 @@ namespace Rewired
 {
     public class Player
     {
-        // Action name to value, set by the start; a button's value is 1 while it is held.
+        // Axis name to value, set by the start.
         public readonly Dictionary<string, float> values = new Dictionary<string, float>();
         public float GetAxisRaw(string actionName) => values.TryGetValue(actionName, out var v) ? v : 0f;
         // Buttons pressed this frame, set by the start.
